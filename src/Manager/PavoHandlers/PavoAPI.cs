@@ -9,6 +9,52 @@ namespace Manager.PavoHandlers
     #region JSON Mesaj Sınıfları
 
 
+    #region GetDeviceInfo İşlemi
+
+    public class GetDeviceInfoRequest
+    {
+        public DeviceInfo DeviceInfo { get; set; }
+        public TransactionHandle TransactionHandle { get; set; }
+    }
+    public class DeviceInfo
+    {
+        public DeviceInfoAdditionalInfo AdditionalInfo { get; set; }
+    }
+
+    public class DeviceInfoAdditionalInfo
+    {
+        public bool serialNumber { get; set; }
+        public bool fingerPrint { get; set; }
+        public bool listTerminals { get; set; }
+    }
+
+    public class GetDeviceInfoResponse
+    {
+        public bool HasAbondon { get; set; }
+        public bool HasError { get; set; }
+        public string Message { get; set; }
+        public TransactionHandle TransactionHandle { get; set; }
+    }
+
+    #endregion
+
+    #region Pairing İşlemi
+
+    public class PairingRequest
+    {
+        public TransactionHandle TransactionHandle { get; set; }
+    }
+
+    public class PairingResponse
+    {
+        public bool HasAbondon { get; set; }
+        public bool HasError { get; set; }
+        public string Message { get; set; }
+        public TransactionHandle TransactionHandle { get; set; }
+    }
+
+    #endregion
+
     #region PerformEOD İşlemi
 
     public class PerformEODRequest
@@ -133,6 +179,14 @@ namespace Manager.PavoHandlers
 
     public class AbortCurrentPaymentRequest
     {
+        public TransactionHandle TransactionHandle { get; set; }
+    }
+
+    public class AbortCurrentPaymentResponse
+    {
+        public bool HasAbondon { get; set; }
+        public bool HasError { get; set; }
+        public string Message { get; set; }
         public TransactionHandle TransactionHandle { get; set; }
     }
     #endregion

@@ -20,6 +20,9 @@ namespace Manager.PavoHandlers
         // Bulunan cihazın tam URL'si. (Örn: "http://192.168.2.36:4567")
         private static string baseUrl = "";
 
+        // Doluysa ağ arayüzleri yerine yalnızca bu subnet taranır. (Örn: "192.168.2.")
+        public static string SubnetPrefix { get; set; } = null;
+
         // Cache'lenmiş cihaz bilgileri
         public static string DeviceSerialNumber { get; set; } = null;
         private static string DeviceFingerprint { get; set; } = null;
@@ -43,7 +46,7 @@ namespace Manager.PavoHandlers
         public static async Task<bool> AutoDiscoverPavoDeviceAsync()
         {
             // 1. Yerel IP'leri Bul (192.168.1, 192.168.50 vb.)
-            List<string> activeSubnets = GetActiveSubnets();
+            List<string> activeSubnets = string.IsNullOrEmpty(SubnetPrefix) ? GetActiveSubnets() : new List<string> { SubnetPrefix };
 
             if (activeSubnets.Count == 0)
             {
