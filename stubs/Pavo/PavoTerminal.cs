@@ -17,16 +17,16 @@ namespace Pavo
     {
         private readonly HttpListener _listener = new HttpListener();
         private readonly List<decimal> _approvedAmounts = new List<decimal>();
+        private readonly string _serialNumber;
+        private readonly string _fingerprint;
 
         public PavoTerminal(string serialNumber, string fingerprint)
         {
-            SerialNumber = serialNumber;
-            Fingerprint = fingerprint;
+            _serialNumber = serialNumber;
+            _fingerprint = fingerprint;
             _listener.Prefixes.Add("http://127.0.0.1:4567/");
         }
 
-        public string SerialNumber { get; }
-        public string Fingerprint { get; }
         public bool ApprovePayments { get; set; }
         public JObject LastPayment { get; private set; }
 
@@ -73,8 +73,8 @@ namespace Pavo
                 ["Message"] = "",
                 ["TransactionHandle"] = new JObject
                 {
-                    ["SerialNumber"] = SerialNumber,
-                    ["Fingerprint"] = Fingerprint,
+                    ["SerialNumber"] = _serialNumber,
+                    ["Fingerprint"] = _fingerprint,
                     ["TransactionDate"] = handle["TransactionDate"],
                     ["TransactionSequence"] = handle["TransactionSequence"]
                 }
@@ -85,7 +85,7 @@ namespace Pavo
                 case "/GetDeviceInfo":
                     break;
                 case "/Pairing":
-                    if ((string)handle["SerialNumber"] != SerialNumber || (string)handle["Fingerprint"] != Fingerprint)
+                    if ((string)handle["SerialNumber"] != _serialNumber || (string)handle["Fingerprint"] != _fingerprint)
                     {
                         response["HasError"] = true;
                         response["Message"] = "Eşleşme reddedildi: seri numarası veya parmak izi uyuşmuyor";
