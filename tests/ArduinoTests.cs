@@ -35,13 +35,15 @@ namespace Manager.Tests
         }
 
         [Fact]
-        public void SearchWithoutBoardFallsBackToWmiAndSendDoesNothing()
+        public void SearchWithoutBoardFallsBackToWmiAndSendFails()
         {
             var result = ArduinoHandler.Search();
             Assert.False(result.Success);
             Assert.StartsWith("WMI hatası: ", result.Message);
 
-            Assert.True(ArduinoHandler.Send(new List<Tuple<int, int>> { Tuple.Create(3, 128) }).Success);
+            var send = ArduinoHandler.Send(new List<Tuple<int, int>> { Tuple.Create(3, 128) });
+            Assert.False(send.Success);
+            Assert.Equal("Arduino bulunamadı", send.Message);
         }
 
         [Fact]

@@ -32,11 +32,13 @@ namespace Manager.Tests
             Assert.Equal(4096, first.BytesPerSector);
             Assert.Equal(int.MaxValue, first.NumberOfFreeClusters);
 
+            var firstApi = _handler.APIHandler;
             var second = new Camera();
             Camera.PluggedIn.Insert(0, second);
             Assert.True(_handler.Connect().Success);
             Assert.False(first.SessionOpen);
             Assert.True(second.SessionOpen);
+            Assert.Throws<ObjectDisposedException>(() => firstApi.GetCameraList());
         }
 
         [Fact]

@@ -50,7 +50,7 @@ namespace Manager.Tests
         }
 
         [Fact]
-        public async Task PaymentIsSentWithItsSlotsAndIsUnpaidUnlessApprovedThenEndOfDayCountsIt()
+        public async Task PaymentIsSentWithItsSlotsAndIsUnpaidUnlessApprovedAfterASlowCardThenEndOfDayCountsIt()
         {
             _terminal.Start();
             var unpaid = await PavoHandler.StartPaymentAsync(150, "Foto Menü 2", true);
@@ -62,6 +62,7 @@ namespace Manager.Tests
             Assert.Equal("Foto Menü 2", (string)_terminal.LastPayment["AdditionalInfo"]["list"][0]["value"]);
 
             _terminal.ApprovePayments = true;
+            _terminal.CardReadDelay = TimeSpan.FromSeconds(11);
             var paid = await PavoHandler.StartPaymentAsync(200, "Foto Menü 1", false);
             Assert.True(paid.Data.isSuccessful);
             Assert.False(paid.HasError);

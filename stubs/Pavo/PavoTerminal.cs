@@ -28,6 +28,8 @@ namespace Pavo
         }
 
         public bool ApprovePayments { get; set; }
+        // Müşterinin kartı okutana kadar geçen süre; ödeme cevabı bu kadar bekletilir.
+        public TimeSpan CardReadDelay { get; set; }
         public JObject LastPayment { get; private set; }
 
         public void Start()
@@ -93,6 +95,7 @@ namespace Pavo
                     break;
                 case "/StartPayment":
                     LastPayment = (JObject)request["Payment"];
+                    System.Threading.Thread.Sleep(CardReadDelay);
                     if (ApprovePayments)
                     {
                         _approvedAmounts.Add((decimal)LastPayment["Amount"]);

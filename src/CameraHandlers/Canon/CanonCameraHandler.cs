@@ -78,6 +78,7 @@ namespace Manager.CameraHandlers
         {
             try
             {
+                APIHandler?.Dispose();
                 APIHandler = new CanonAPI();
                 var cameraList = APIHandler.GetCameraList();
 
@@ -161,7 +162,7 @@ namespace Manager.CameraHandlers
 
         public static void RotateImageIfNeeded(string filePath)
         {
-            using (var bitmap = new System.Drawing.Bitmap(filePath))
+            using (var bitmap = new System.Drawing.Bitmap(new System.IO.MemoryStream(System.IO.File.ReadAllBytes(filePath))))
             {
                 if (bitmap.Width > bitmap.Height)
                 {

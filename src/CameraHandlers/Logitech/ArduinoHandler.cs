@@ -113,7 +113,7 @@ namespace Manager.ArduinoHandlers
         {
             try
             {
-                if (_connection == null) return new ArduinoResult { Success = true, Message = "" };
+                if (_connection == null) return new ArduinoResult { Success = false, Message = "Arduino bulunamadı" };
 
                 _connection.Open();
 

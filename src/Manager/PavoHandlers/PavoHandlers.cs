@@ -34,6 +34,12 @@ namespace Manager.PavoHandlers
             Timeout = TimeSpan.FromSeconds(10)
         };
 
+        // Ödeme ve gün sonu gibi uzun süren istekler için; süreyi her çağrının kendi CancellationToken'ı belirler
+        private static readonly HttpClient _longHttpClient = new HttpClient
+        {
+            Timeout = System.Threading.Timeout.InfiniteTimeSpan
+        };
+
         // --- YARDIMCI METODLAR ---
 
         public static void ResetConnection()
@@ -337,7 +343,7 @@ namespace Manager.PavoHandlers
             {
                 using (var cts = new System.Threading.CancellationTokenSource(TimeSpan.FromSeconds(60)))
                 {
-                    var response = await _httpClient.PostAsync(url, content, cts.Token);
+                    var response = await _longHttpClient.PostAsync(url, content, cts.Token);
                     var body = await response.Content.ReadAsStringAsync();
                     var result = JsonConvert.DeserializeObject<PerformEODResponse>(body);
                     if (result != null && result.TransactionHandle != null)
@@ -411,7 +417,7 @@ namespace Manager.PavoHandlers
             {
                 using (var cts = new System.Threading.CancellationTokenSource(TimeSpan.FromSeconds(120)))
                 {
-                    var response = await _httpClient.PostAsync(url, content, cts.Token);
+                    var response = await _longHttpClient.PostAsync(url, content, cts.Token);
                     var body = await response.Content.ReadAsStringAsync();
                     var result = JsonConvert.DeserializeObject<StartPaymentResponse>(body);
                     if (result != null && result.TransactionHandle != null)
