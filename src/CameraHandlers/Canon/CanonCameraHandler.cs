@@ -88,7 +88,7 @@ namespace Manager.CameraHandlers
                     MainCamera = cameraList[0];
                     MainCamera.OpenSession();
                     MainCamera.SetSetting(PropertyID.SaveTo, (int)SaveTo.Host);
-                    MainCamera.SetCapacity(4096, 2147483647);
+                    MainCamera.SetCapacity(4096, int.MaxValue);
 
                     return new CameraHandlerResult { Success = true, Message = "" };
                 }
