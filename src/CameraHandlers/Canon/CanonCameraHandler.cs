@@ -26,7 +26,7 @@ namespace Manager.CameraHandlers
                 MainCamera.SetSetting(PropertyID.ExposureCompensation, ExpCompValues.GetValue(ExposureCompMode).IntValue);
                 MainCamera.SetSetting(PropertyID.MeteringMode, MeteringModeValues.GetValue("Evaluative").IntValue);
 
-                foreach (AFMode AF in (AFMode[])Enum.GetValues(typeof(AFMode)))
+                foreach (AFMode AF in Enum.GetValues(typeof(AFMode)))
                 {
                     if (AF.ToString() == "OneShot")
                     {
@@ -43,7 +43,7 @@ namespace Manager.CameraHandlers
                     ColorTone = Convert.ToInt32(PictureStyleMode.Split(',')[3])
                 };
 
-                foreach (PictureStyle Picture in (PictureStyle[])Enum.GetValues(typeof(PictureStyle)))
+                foreach (PictureStyle Picture in Enum.GetValues(typeof(PictureStyle)))
                 {
                     if (Picture.ToString() == "Standard")
                     {
@@ -53,15 +53,15 @@ namespace Manager.CameraHandlers
                 }
                 MainCamera.SetSetting(PropertyID.PictureStyleDesc, desc);
 
-                foreach (ImageQuality Shq in (ImageQuality[])Enum.GetValues(typeof(ImageQuality)))
+                foreach (ImageQuality quality in Enum.GetValues(typeof(ImageQuality)))
                 {
-                    if (Shq.ToString() == "Small2Jpeg")
+                    if (quality.ToString() == "Small2Jpeg")
                     {
-                        MainCamera.SetSetting(PropertyID.ImageQuality, (int)Shq);
+                        MainCamera.SetSetting(PropertyID.ImageQuality, (int)quality);
                         break;
                     }
                 }
-                foreach (WhiteBalance wb in (WhiteBalance[])Enum.GetValues(typeof(WhiteBalance)))
+                foreach (WhiteBalance wb in Enum.GetValues(typeof(WhiteBalance)))
                 {
                     if (wb.ToString() == WhiteBalanceMode)
                     {
