@@ -60,7 +60,6 @@ namespace Manager.ArduinoHandlers
                     foreach (var device in searcher.Get())
                     {
                         string name = device["Name"]?.ToString();
-                        string id = device["DeviceID"]?.ToString();
 
                         if (!string.IsNullOrEmpty(name) && name.Contains("CH340"))
                         {
